@@ -1,0 +1,18 @@
+using Awaiter;
+using jQueryApi;
+using Minions.Classes;
+using MinionsEdit.Classes;
+using Nsb.Classes;
+using System.Serialization;
+using System.Diagnostics.CodeAnalysis;
+using System.Html;
+using System.Runtime.CompilerServices;
+using Qualeza.Classes;
+
+namespace MinionsEdit.Classes {
+	public static class EvoEvents {
+		public const string RedrawPageGear = "RedrawPageGear";
+		public const string OnPageSave = "OnPageSave";
+		public const string SetPageHeight = "SetPageHeight";
+	}
+}

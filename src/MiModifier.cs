@@ -1,0 +1,30 @@
+using System.Runtime.CompilerServices;
+
+namespace MinionsEdit.Classes {
+    [IgnoreNamespace]
+    public class MiModifier {
+        readonly Minions.Classes.Minion _mm;
+        readonly double _ratioX;
+        readonly double _ratioY;
+        public MiModifier(Minions.Classes.Minion mm) {
+            _mm = mm;
+            jQueryApi.jQueryPosition p = _mm.Element.Position();
+            // The ratios are fixed here, so later snags scale by the item's state at construction.
+            // For example, stored left 20 over rendered left 40 gives 0.5.
+            _ratioX = _mm.Data.pos.Left / p.Left;
+            _ratioY = _mm.Data.pos.Top / p.Top;
+        }
+
+        public void SnagLivePosition() {
+            Minions.Classes.Pos pos = (Minions.Classes.Pos)(object)_mm.Element.Position();
+            // Only relative items store scaled coordinates; absolute items keep the rendered
+            // pixels unchanged.
+            if (_mm.Data.relative) {
+                pos.Top *= _ratioY;
+                pos.Left *= _ratioX;
+            }
+            // Stored through Pos.Clone rather than as the jQuery position object itself.
+            _mm.Data.pos = Minions.Classes.Pos.Clone(pos);
+        }
+    }
+}

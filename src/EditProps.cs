@@ -1,14 +1,14 @@
 using System;
+using System.Serialization;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Html;
 using jQueryApi;
-using Script.jQueryUi;
 using Nsb;
 using Nsb.Classes;
+using Uri = Nsb.Classes.Uri;
 using MinionApi;
 using MinionApi.Css;
-using JsConsole;
 using Awaiter;
 
 namespace MinionsEdit.Classes {

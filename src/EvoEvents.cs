@@ -7,7 +7,6 @@ using System.Serialization;
 using System.Diagnostics.CodeAnalysis;
 using System.Html;
 using System.Runtime.CompilerServices;
-using Qualeza.Classes;
 
 namespace MinionsEdit.Classes {
 	public static class EvoEvents {

@@ -1,3 +1,4 @@
+using Nsb.Classes;
 using System;
 using System.Collections.Generic;
 using System.Html;
@@ -40,7 +41,7 @@ namespace MinionsEdit.Classes {
 			Debug.Assert(awp!=null,"SaveAw awp != null");		// This was called before we got this value for LastSaved so we had wild editing glitches
 
 			Debug.Assert(PartitionKey!=null && RowKey!=null,"MiCanvasEdit.SaveAw PartionKey & RowKey not null");
-			var noUndo = (bool)evo.Value;
+			var noUndo = evo.Value is true;
 
 			new Await()
 			.AddDx((Await a)=> {
@@ -106,7 +107,7 @@ namespace MinionsEdit.Classes {
 					SetData(TheCanvas.CanvasData.minion);
 					BecomeCanvas(TheCanvas);
 				} else {
-					SetData((MinionData)(object)value);
+					SetData((MinionData)(dynamic)value);
 				}
 			}
 		}

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Html;
 using jQueryApi;
@@ -18,8 +19,8 @@ namespace MinionsEdit.Classes
             // The key table is built once; later calls reuse it but bind the handlers again.
             if (_editKeys == null)
                 _editKeys = new Dictionary<string, KeyAction>(
-                    "B", new KeyAction(e => OnFocusDoEvo(e, MinionEdit.ActiveFocus.ToBack)),
-                    "F", new KeyAction(e => OnFocusDoEvo(e, MinionEdit.ActiveFocus.ToFront)),
+                    "B", new KeyAction(e => OnFocusDoEvo(e, evo => MinionEdit.ActiveFocus.ToBack(evo))),
+                    "F", new KeyAction(e => OnFocusDoEvo(e, evo => MinionEdit.ActiveFocus.ToFront(evo))),
                     "Ec", new KeyAction(e => OnFocusDoEvo(e, MiMapActions.EditMinionProps)),
                     "8:", new KeyAction(MinionEdit.ActiveDeleteMinionEv),
                     "8:s", new KeyAction(MinionEdit.ActiveDeleteMinionEv),

@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Html;
 using System.Runtime.CompilerServices;
-using Qualeza.Classes;
 
 namespace MinionsEdit.Classes {
 	[IgnoreNamespace]
@@ -24,7 +23,7 @@ namespace MinionsEdit.Classes {
 				.AddDl(aw => {
 					Dictionary result = (Dictionary)aw.Result;
 					if (Type.HasField(result, "css"))
-						mm.Data = (MinionData)(object)result;
+						mm.Data = (MinionData)(dynamic)result;
 					else
 						mm.Data.css = result;
 					new Evo().FireWith(mm.RePaintAndSave);

@@ -1,9 +1,11 @@
+using System.Runtime.CompilerServices;
 using System;
 using System.Html;
 using jQueryApi;
 using Minions;
 using Minions.Classes;
 using Nsb.Classes;
+using Uri = Nsb.Classes.Uri;
 
 namespace MinionsEdit.Classes
 {

@@ -16,7 +16,7 @@ namespace MinionsEdit.Classes {
         }
 
         public void SnagLivePosition() {
-            Minions.Classes.Pos pos = (Minions.Classes.Pos)(object)_mm.Element.Position();
+            Minions.Classes.Pos pos = (Minions.Classes.Pos)(dynamic)_mm.Element.Position();
             // Only relative items store scaled coordinates; absolute items keep the rendered
             // pixels unchanged.
             if (_mm.Data.relative) {

@@ -1,3 +1,4 @@
+using Nsb.Classes;
 using System;
 using System.Collections.Generic;
 using System.Html;
@@ -33,7 +34,7 @@ namespace MinionsEdit.Classes {
 		MiModifier _mf;			// Tool for manipulating modifier
 
 		[AlternateSignature]
-		extern void Initialize(jQueryEvent e);
+		void Initialize(jQueryEvent e) => Initialize(e, null);
 
 		private MinionEdit TheMinionById => MinionEdit.GetMinionById(_fromId);
 
@@ -72,7 +73,7 @@ namespace MinionsEdit.Classes {
 			});
 
 			//LESSON. ALWAYS get the outer size & offset with $(".GigMe") at drag start.  Never hack w .Width()+1px BS!!
-			StOff = (Pos)(object)_element.GetOffset();
+			StOff = (Pos)(dynamic)_element.GetOffset();
 			StDim.width = _element.GetOuterWidth();
 			StDim.height = _element.GetOuterHeight();
 			// Tilt
@@ -113,7 +114,7 @@ namespace MinionsEdit.Classes {
 			// Holding Alt drops the element at the raw mouse position with no snapping.
 			if(!e.AltKey) {
 			 	IPos = _element.Plugin<SnapTo>().SnapPos(offset.Left,offset.Top,StDim.width,StDim.height);
-			 	_element.Offset((jQueryPosition)(object)new Dictionary("top",IPos[1],"left",IPos[0]));
+			 	_element.Offset((jQueryPosition)(dynamic)new Dictionary("top",IPos[1],"left",IPos[0]));
 			} else {
 				IPos = new double[] { offset.Left, offset.Top };
 			}
@@ -148,7 +149,7 @@ namespace MinionsEdit.Classes {
 
 			if(_element.Length>0) {
 				_mm.GetScales();
-				StOff = (Pos)(object)_element.GetOffset();
+				StOff = (Pos)(dynamic)_element.GetOffset();
 				StDim.width = _element.GetOuterWidth();
 				StDim.height = _element.GetOuterHeight();
 				_bdrX = StDim.width - _element.GetWidth();

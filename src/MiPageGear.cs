@@ -4,13 +4,13 @@ using Minions.Classes;
 using MinionsEdit.Classes;
 using Nsb;
 using Nsb.Classes;
+using Uri = Nsb.Classes.Uri;
 using System.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Html;
 using System.Runtime.CompilerServices;
-using Qualeza.Classes;
 
 namespace MinionsEdit.Classes {
 	[IgnoreNamespace]

@@ -9,7 +9,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Html;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Qualeza.Classes;
 
 namespace MinionsEdit.Classes {
 	[IgnoreNamespace]

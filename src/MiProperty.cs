@@ -13,7 +13,7 @@ namespace MinionsEdit.Classes {
         protected jQueryEvent Event;
 
         [AlternateSignature]
-        protected virtual extern string GetLive(string propName);
+        protected virtual string GetLive(string propName) => GetLive(propName, null);
 
         /// <summary>
         /// Reads a CSS value from the focused item through its getter evo. It falls back to deef
@@ -45,7 +45,13 @@ namespace MinionsEdit.Classes {
         }
 
         [AlternateSignature]
-        protected virtual extern void SetLive(string propName, Dictionary value);
+        protected virtual void SetLive(string propName, Dictionary value) {
+            new Evo()
+                .SetValue(propName, value)
+                .Evoke(MinionEdit.ActiveFocus.SetCssEvo)
+                .Fire();
+            QueSave();
+        }
 
         /// <summary>
         /// Every live write also queues a save of the page.

@@ -7,7 +7,6 @@ using System.Serialization;
 using System.Diagnostics.CodeAnalysis;
 using System.Html;
 using System.Runtime.CompilerServices;
-using Qualeza.Classes;
 
 namespace MinionsEdit.Classes {
 	/// <summary>
@@ -34,7 +33,7 @@ namespace MinionsEdit.Classes {
 
 
 		[AlternateSignature]
-		public static extern void Init(MinionEdit mm, jQueryEvent e);
+		public static void Init(MinionEdit mm, jQueryEvent e) => Init(mm, e, null);
 
 		public static void Init(MinionEdit mm, jQueryEvent e, jQueryUiObject ui) {
 			if (_active) {

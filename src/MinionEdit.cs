@@ -1,3 +1,4 @@
+using Nsb.Classes;
 using System.Runtime.CompilerServices;
 using jQueryApi;
 using Minions.Classes;
@@ -14,7 +15,7 @@ namespace MinionsEdit.Classes {
 		#region Static
 
 		[AlternateSignature]
-		public extern static string ReplaceText(string html, string content);
+		public static string ReplaceText(string html, string content) => ReplaceText(html, content, null);
 
 		public static string ReplaceText(string html, string content, string selector) {
 			// When no selector is given, the content goes into the ".GigC" element of the
@@ -370,6 +371,12 @@ namespace MinionsEdit.Classes {
 				new MinionPaste(ActiveFocus).PasteEv(e);
 		}
 
+		public static void ActiveRepaintEv(jQueryEvent e) {
+			DomElement.CancelEvent(e);
+			if(FocusOrFlash)
+				new Evo().FireWith(ActiveFocus.RePaint);
+		}
+
 		public void RefreshPageGear(jQueryEvent e) {
 		}
 		#endregion Events
@@ -404,8 +411,8 @@ namespace MinionsEdit.Classes {
 				new Evo().Response(a=> {Unsaved=false; }).Evoke(SaveMeAw).SetValue(false).Fire(Await.AsyncAw);
 		}
 
-		public virtual void SaveAw(Evo evo) { }
-		public void SaveMeAw(Evo evo) {}
+		public virtual void SaveAw(Evo evo) { TopMinionEdit.SaveAw(evo); }
+		public void SaveMeAw(Evo evo) { SaveAw(evo); }
 		public void ToFront(Evo evo) {
 			if(Parent != null) {
 				Element.AppendTo(ParentElement);

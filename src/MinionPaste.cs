@@ -12,7 +12,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Html;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Qualeza.Classes;
 
 namespace MinionsEdit.Classes {
 	[IgnoreNamespace]
@@ -85,13 +84,13 @@ namespace MinionsEdit.Classes {
 		}
 
 		[AlternateSignature]
-		public extern void Paste(MinionData md);
+		public void Paste(MinionData md) => Paste(new List<MinionData> { md });
 
 		[AlternateSignature]
-		public extern void Paste(string snapshot);
+		public void Paste(string snapshot) => Paste(jQuery.IsArray(Json.Parse(snapshot)) ? (List<MinionData>)Json.Parse(snapshot) : new List<MinionData> { (MinionData)Json.Parse(snapshot) });
 
 		[AlternateSignature]
-		public extern void PasteAw(Await awp, string minionData);
+		public void PasteAw(Await awp, string minionData) => PasteAw(awp, (MinionData)Json.Parse(minionData));
 
 		public void PasteAw(Await awp, MinionData md) {
 			if (Type.GetScriptType(md) == "string") md = (MinionData)Json.Parse((string)(object)md);
@@ -141,7 +140,7 @@ namespace MinionsEdit.Classes {
 		}
 
 		public static void ReIdReset() {
-			_reIds = (Dictionary<string, string>)(object)new Dictionary();
+			_reIds = (Dictionary<string, string>)(dynamic)new Dictionary();
 		}
 
 		public static string ReId(string id) {

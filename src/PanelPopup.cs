@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Html;
 using jQueryApi;
-using Script.jQueryUi;
 using Nsb;
 using Nsb.Classes;
-using JsConsole;
 using Awaiter;
 
 namespace MinionsEdit.Classes {

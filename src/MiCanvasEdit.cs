@@ -17,7 +17,7 @@ namespace MinionsEdit.Classes {
 		/// LastSaved holds the serialized form last stored or loaded. Equal content skips the blob
 		/// write and the undo entry.
 		/// </summary>
-		protected string LastSaved; // Used to avoid unnecessary editor saves
+		protected static string LastSaved; // Used to avoid unnecessary editor saves
 
 		/// <summary>
 		/// Gets or sets the primary canvas edit.

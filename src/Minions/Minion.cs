@@ -260,8 +260,8 @@ namespace Minions.Classes {
 			return this;
 		}
 
-		/// <summary>Shrinks a fixed minion to fit inside the one given, and when keepInside moves it inside too.</summary>
-		public Minion ResizeFixedMetrics(Minion into, bool keepInside = true) {
+		/// <summary>Shrinks a fixed minion to fit inside the one given, and moves it inside: where it was when keepPlace, else to the corner.</summary>
+		public Minion ResizeFixedMetrics(Minion into, bool keepPlace = true) {
 			var d = Data;
 			double w = into.Element.GetWidth(), h = into.Element.GetHeight();
 			var f = Math.Min(1, Math.Min(w / d.dim.width, h / d.dim.height));
@@ -269,10 +269,8 @@ namespace Minions.Classes {
 				d.dim.width *= f;
 				d.dim.height *= f;
 			}
-			if (keepInside) {
-				d.pos.Left = Math.Max(0, Math.Min(d.pos.Left, w - d.dim.width));
-				d.pos.Top = Math.Max(0, Math.Min(d.pos.Top, h - d.dim.height));
-			}
+			d.pos.Left = keepPlace ? Math.Max(0, Math.Min(d.pos.Left, w - d.dim.width)) : 0;
+			d.pos.Top = keepPlace ? Math.Max(0, Math.Min(d.pos.Top, h - d.dim.height)) : 0;
 			return this;
 		}
 

@@ -266,9 +266,14 @@ namespace ScriptSharp {
 
 		/// <summary>Carries out one user action and gives what the page printed meanwhile.</summary>
 		public static string Act(string line) {
+			Guard(() => Do(line));
+			Settle();
+			return TakeOutput();
+		}
+
+		static void Do(string line) {
 			var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			var rest = words.Length > 1 ? line.Trim().Substring(words[0].Length).Trim() : "";
-			Guard(() => {
 				switch (words.FirstOrDefault()) {
 					case null: break;
 					case "hover": Mouse("mouseover", One(rest)); break;
@@ -289,9 +294,11 @@ namespace ScriptSharp {
 						break;
 					case "mouseup": Mouse("mouseup", Document.Body, words.Contains("alt")); break;
 					case "drag":
-						Act("mousedown " + words[1]);
-						Act("mousemove " + Script.ToJsString(PointerX + double.Parse(words[2], CultureInfo.InvariantCulture)) + " "
+						Do("mousedown " + words[1]);
+						Settle();
+						Do("mousemove " + Script.ToJsString(PointerX + double.Parse(words[2], CultureInfo.InvariantCulture)) + " "
 							+ Script.ToJsString(PointerY + double.Parse(words[3], CultureInfo.InvariantCulture)));
+						Settle();
 						Mouse("mouseup", Document.Body, words.Contains("alt"));
 						break;
 					case "key":
@@ -316,9 +323,6 @@ namespace ScriptSharp {
 						break;
 					default: Print("unknown action: " + line); break;
 				}
-			});
-			Settle();
-			return TakeOutput();
 		}
 	}
 

@@ -261,10 +261,11 @@ namespace jQueryApi {
 
 		/// <summary>Moves the elements so that their offset in the page is the one given.</summary>
 		public jQueryObject Offset(jQueryPosition position) {
-			foreach (var d in Doms) {
-				var now = Browser.Offset(d);
-				Browser.SetStyle(d, "left", Number.ParseDouble(Browser.ComputedStyle(d, "left")) + position.Left - now.X);
-				Browser.SetStyle(d, "top", Number.ParseDouble(Browser.ComputedStyle(d, "top")) + position.Top - now.Y);
+			foreach (var e in Els) {
+				var now = Browser.Offset(e.Dom);
+				var at = new jQueryObject(e).Position();
+				Browser.SetStyle(e.Dom, "left", at.Left + position.Left - now.X);
+				Browser.SetStyle(e.Dom, "top", at.Top + position.Top - now.Y);
 			}
 			return this;
 		}

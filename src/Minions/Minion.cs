@@ -202,7 +202,7 @@ namespace Minions.Classes {
 		}
 
 		static string Pct(double v, double of) {
-			return Formulas.Round(v / of * 100, 4) + "%";
+			return v / of * 100 + "%";
 		}
 
 		/// <summary>Places and sizes the element: pixels when fixed, percents of the parent when relative.</summary>

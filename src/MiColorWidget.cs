@@ -27,7 +27,7 @@ namespace MinionsEdit.Classes {
                 // Keeps the current alpha, so picking a colour does not reset opacity. An item
                 // without the property counts as opaque black.
                 double alpha = new NColor().Parse(base.LiveValue ?? "rgba(0,0,0,1)").Alpha;
-                base.LiveValue = new NColor().Parse(value).A(alpha).ToRgba();
+                base.LiveValue = value == "remove" || value == "transparent" ? value : new NColor().Parse(value).A(alpha).ToRgba();
             }
         }
         public override MiProperty Initialize(MiPropPage page) {

@@ -24,7 +24,7 @@ namespace MinionsEdit.Classes {
             set {
                 // Trailing units are dropped by the integer parse, and unparsable values select
                 // cell 0.
-                int v = (int)Number.ParseInt(value);
+                double v = Number.ParseInt(value);
                 string vv = Number.IsNaN(v) ? "0" : v.ToString();
                 jQuery.Select(".MiEPBorderSelect", Element)
                     .RemoveClass("MiEPBorderSelect");

@@ -189,7 +189,7 @@ namespace MinionsEdit.Classes {
                     _alphaValues = new Dictionary();
                     foreach (int i in OpacityList) {
                         // Keys are percentages as text; values are the alpha for that percentage.
-                        _alphaValues[i.ToString()] = (i / 100).ToString();
+                        _alphaValues[i.ToString()] = (i / 100.0).ToString();
                     }
                 }
                 return _alphaValues;

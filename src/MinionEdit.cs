@@ -457,7 +457,7 @@ namespace MinionsEdit.Classes {
 		public void GetScaleEvo(Evo evo) {
 			// The rounding keeps three decimals. For example, 412 px against a data width of 500
 			// gives 0.824.
-			evo.Value = (int)Math.Round(Element.GetWidth() / Data.dim.width * 1000)/1000;			// 3 decimals
+			evo.Value = (int)Math.Round(Element.GetWidth() / Data.dim.width * 1000)/1000.0;			// 3 decimals
 		}
 
 		public void GetCssEvo(Evo evo) {

@@ -274,6 +274,9 @@ namespace ScriptSharp {
 		static void Do(string line) {
 			var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			var rest = words.Length > 1 ? line.Trim().Substring(words[0].Length).Trim() : "";
+			// The selector is what is left once the action's trailing words are taken off.
+			string Sel(int trailing) => string.Join(" ", words.Skip(1).Take(words.Length - 1 - trailing));
+			int flag = words.Last() == "shift" || words.Last() == "alt" ? 1 : 0;
 				switch (words.FirstOrDefault()) {
 					case null: break;
 					case "hover": Mouse("mouseover", One(rest)); break;
@@ -281,7 +284,7 @@ namespace ScriptSharp {
 					case "click": Mouse("click", One(rest)); break;
 					case "dblclick": Mouse("dblclick", One(rest)); break;
 					case "rightclick":
-						Dispatch(One(words[1]), new jQueryEvent { Type = "contextmenu", ShiftKey = words.Length > 2 && words[2] == "shift" });
+						Dispatch(One(Sel(flag)), new jQueryEvent { Type = "contextmenu", ShiftKey = flag == 1 });
 						break;
 					case "mousedown":
 						var o = Offset(One(rest).Dom);
@@ -294,10 +297,10 @@ namespace ScriptSharp {
 						break;
 					case "mouseup": Mouse("mouseup", Document.Body, words.Contains("alt")); break;
 					case "drag":
-						Do("mousedown " + words[1]);
+						Do("mousedown " + Sel(2 + flag));
 						Settle();
-						Do("mousemove " + Script.ToJsString(PointerX + double.Parse(words[2], CultureInfo.InvariantCulture)) + " "
-							+ Script.ToJsString(PointerY + double.Parse(words[3], CultureInfo.InvariantCulture)));
+						Do("mousemove " + Script.ToJsString(PointerX + double.Parse(words[words.Length - 2 - flag], CultureInfo.InvariantCulture)) + " "
+							+ Script.ToJsString(PointerY + double.Parse(words[words.Length - 1 - flag], CultureInfo.InvariantCulture)));
 						Settle();
 						Mouse("mouseup", Document.Body, words.Contains("alt"));
 						break;
@@ -314,7 +317,7 @@ namespace ScriptSharp {
 						new jQueryObject(One(words[1])).Value(rest.Substring(words[1].Length).Trim().Replace("\\n", "\n").Replace("\\t", "\t")).Focus();
 						break;
 					case "choose":
-						new jQueryObject(One(words[1])).Value(words[2]).Trigger("change");
+						new jQueryObject(One(Sel(1))).Value(words.Last()).Trigger("change");
 						break;
 					case "wait": RunUntil(Now + double.Parse(words[1], CultureInfo.InvariantCulture)); break;
 					case "dump":

@@ -207,8 +207,12 @@ namespace jQueryApi {
 
 		public jQueryObject Value(string value) {
 			foreach (var d in Doms) {
-				if (d is IHtmlTextAreaElement t) t.Value = value;
-				else if (d is IHtmlSelectElement s) s.Value = value;
+				// Shown in the markup too, so that a dump shows what a field holds.
+				if (d is IHtmlTextAreaElement t) t.TextContent = t.Value = value;
+				else if (d is IHtmlSelectElement s) {
+					foreach (var o in s.Options) o.IsDefaultSelected = o.Value == value;
+					s.Value = value;
+				}
 				else if (d is IHtmlInputElement i) i.Value = value;
 			}
 			return this;

@@ -35,7 +35,7 @@ namespace MinionsEdit.Classes {
 
             // Strips the outer braces and tabs so the user edits bare "key": value lines; RePkg
             // puts the braces back.
-            var txt = Rx.PrettyJson(k, "\t")
+            var txt = Rx.PrettyJson((object)k, "\t")
                 .ReplaceRegex(@"/^{[\r\n]*|[\r\n]*}$|\t/g", "")
                 ;
 

@@ -211,7 +211,10 @@ namespace ScriptSharp {
 			}
 		}
 
-		/// <summary>Bubbles the event from the target to the document; live handlers run at the document first.</summary>
+		/// <summary>
+		/// Bubbles the event from the target to the document. Live handlers run at the document first, each
+		/// once, for the closest element that matches its selector, as .live() did.
+		/// </summary>
 		internal static void Dispatch(Element target, jQueryEvent e) {
 			e.Target ??= target;
 			var path = new List<INode>();
@@ -219,9 +222,10 @@ namespace ScriptSharp {
 			foreach (var node in path) {
 				var el = Element.Of(node);
 				if (node is IDocument) {
-					foreach (var matched in path.OfType<IElement>()) {
-						foreach (var h in el.Handlers.Where(h => h.Selector != null && h.Type == e.Type).ToList())
-							if (!e.ImmediateStopped && matched.Matches(h.Selector)) h.Fn(e);
+					var live = el.Handlers.Where(h => h.Selector != null && h.Type == e.Type)
+						.Select(h => (h, At: path.FindIndex(n => n is IElement m && m.Matches(h.Selector)))).Where(m => m.At >= 0).OrderBy(m => m.At).ToList();
+					foreach (var (h, _) in live) {
+						h.Fn(e);
 						if (e.Stopped) return;
 					}
 				}

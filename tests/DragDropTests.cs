@@ -92,7 +92,7 @@ namespace MinionsEdit.Tests {
 		[Fact]
 		public void CopyIntoThisPutsACopyInsideAndTheOriginalBack() {
 			var page = DropHelloIntoInner("click .MiPopChoice li:nth-child(1) a");
-			Assert.Matches("id=\"m\\w+\"[^>]*><div class=\"GigC\">Hello", page.Dump("#inner"));
+			Assert.Matches("id=\"m\\w+\"[^>]*><div><div class=\"GigC\">Hello", page.Dump("#inner"));
 			Assert.Contains("top: 40px; left: 40px;", page.Dump("#hello"));
 			Assert.DoesNotContain("DropMask", page.Dump("#canvas"));
 		}
@@ -100,7 +100,7 @@ namespace MinionsEdit.Tests {
 		[Fact]
 		public void MoveIntoThisPutsItInsideAndRemovesTheOriginal() {
 			var page = DropHelloIntoInner("click .MiPopChoice li:nth-child(2) a");
-			Assert.Matches("id=\"m\\w+\"[^>]*><div class=\"GigC\">Hello", page.Dump("#inner"));
+			Assert.Matches("id=\"m\\w+\"[^>]*><div><div class=\"GigC\">Hello", page.Dump("#inner"));
 			Assert.Equal("", page.Dump("#hello"));
 		}
 

@@ -167,7 +167,7 @@ namespace Minions.Classes {
 		public virtual Minion Paint() {
 			if (Element == null)
 				Element = jQuery.FromHtml("<div class='Gig'/>").AppendTo(Parent == null ? jQuery.FromElement(Document.Body) : Parent.Element);
-			Element.Attribute("id", Id).Html(Data.html ?? "");
+			Element.Attribute("id", Id).Attribute("style", "").Html(Data.html ?? "");
 			if (Data.classNames != null)
 				Element.AddClass(Data.classNames);
 			MapCss(Data, Element, Data.css);

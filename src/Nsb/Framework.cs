@@ -164,9 +164,10 @@ namespace Nsb.Classes {
 	/// <summary>An in-place text editor over an element; its store button hands the text to the store function.</summary>
 	public class BoxEdit : Actor {
 		Action<string> _store;
+		jQueryObject _edited;
 
 		public static BoxEdit Edit(jQueryObject el) {
-			var box = new BoxEdit();
+			var box = new BoxEdit { _edited = el };
 			var at = el.GetOffset();
 			box.Element = jQuery.FromHtml("<div class='BoxEdit'/>")
 				.CSS(new Dictionary("position", "absolute", "top", at.Top, "left", at.Left, "width", Math.Max(el.GetOuterWidth(), 100)))
@@ -175,6 +176,7 @@ namespace Nsb.Classes {
 			jQuery.FromHtml("<button class='BoxEditStore'>store</button>").AppendTo(box.Element).Click(e => {
 				var text = box.Element.Find("textarea").GetValue();
 				box.Element.Remove();
+				box._edited.Html(text);
 				if (box._store != null)
 					box._store(text);
 			});

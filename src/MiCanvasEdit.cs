@@ -80,6 +80,7 @@ namespace MinionsEdit.Classes {
 				// LastSaved is set to the loaded text so that the first save after load is skipped
 				// when nothing changed.
 				LastSaved = content;		// So we don't resave, and will get it right in the next edit.
+				Undo.Save(new UndoItem(content), PartitionKey);		// The loaded page is the first state undo goes back to.
 				LiveCanvasData = ((MiCanvasData[])Json.Parse(content))[0]; // C# useful type name
 				Paint();
 			})

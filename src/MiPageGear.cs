@@ -24,12 +24,14 @@ namespace MinionsEdit.Classes {
 			}
 			_pageGearIsOn = true;
 			BuildPageGear();
+			Evo.Bind(EvoEvents.RedrawPageGear, new Evo().Fn((Action)BuildPageGear));
 		}
 
 		private static void BuildPageGear() {
 			new Await().AddDx(a => {
 				MinionEdit mm = MinionEdit.ActiveFocus;
 				bool minionOk = mm != null;
+				jQuery.Select("#PageGearContainer").Remove();
 				var pageGearContainer = jQuery.FromHtml("<div id='PageGearContainer'/>").AppendTo(Document.Body);
 				var outer = jQuery.FromHtml("<div id='GearsBtnOuter' class='GearsBtnOuter'/>").AppendTo(pageGearContainer);
 				var gear = jQuery.FromHtml("<img id='GearsBtn' class='GearsBtn'/>")

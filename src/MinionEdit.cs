@@ -331,14 +331,14 @@ namespace MinionsEdit.Classes {
 			// earlier step exists.
 			var u = (UndoItem)Undo.Prior(PartitionKey);
 			if(u!=null)
-				new Evo().FireWith(RePaintCanvas);
+				new Evo().SetValue(u.Buffer).FireWith(RePaintCanvas);
 		}
 
 		public void RedoEv(jQueryEvent e) {
 			DomElement.CancelEvent(e);
 			var u = (UndoItem)Undo.Next(PartitionKey);
 			if(u!=null)
-				new Evo().FireWith(RePaintCanvas);
+				new Evo().SetValue(u.Buffer).FireWith(RePaintCanvas);
 		}
 
 		public static void ActiveDeleteMinionEv(jQueryEvent e) {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Nsb.Classes;
 
 namespace MinionsEdit.Classes {
 	/// <summary>The saved states of each page, by page key, and where undo and redo stand among them.</summary>
@@ -28,9 +29,12 @@ namespace MinionsEdit.Classes {
 			return Of(key).At > 0;
 		}
 
+		/// <summary>Undo and redo move through the history, so the page gear is built again to match.</summary>
 		public static UndoItem Prior(string key) {
 			var h = Of(key);
-			return HasPrior(key) ? h.Items[--h.At] : null;
+			var item = HasPrior(key) ? h.Items[--h.At] : null;
+			Evo.Trigger(EvoEvents.RedrawPageGear);
+			return item;
 		}
 
 		public static bool HasNext(string key) {
@@ -40,7 +44,9 @@ namespace MinionsEdit.Classes {
 
 		public static UndoItem Next(string key) {
 			var h = Of(key);
-			return HasNext(key) ? h.Items[++h.At] : null;
+			var item = HasNext(key) ? h.Items[++h.At] : null;
+			Evo.Trigger(EvoEvents.RedrawPageGear);
+			return item;
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace MinionsEdit.Tests {
 			var page = new Page();
 			page.Do("hover #hello", "key ctrl+C", "leave #hello", "hover #box", "key ctrl+V");
 			var box = page.Dump("#box");
-			Assert.Matches("<div class=\"Gig\" id=\"m\\w+\"[^>]*top: 40px; left: 40px; width: 200px; height: 60px;[^>]*><div><div class=\"GigC\">Hello</div></div>", box);
+			Assert.Matches("<div class=\"Gig Pasted\" id=\"m\\w+\"[^>]*top: 40px; left: 40px; width: 200px; height: 60px;[^>]*><div><div class=\"GigC\">Hello</div></div>", box);
 			Assert.Single(Regex.Matches(page.Dump("#canvas"), "id=\"hello\""));
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Html;
+using System.Serialization;
 using jQueryApi;
 using Nsb.Classes;
 
@@ -189,8 +190,16 @@ namespace Minions.Classes {
 			Paint();
 		}
 
+		/// <summary>Repaints the whole page; with page content as the value, shows that content.</summary>
 		public void RePaintCanvas(Evo evo) {
-			TopMinion.RePaint(evo);
+			var top = TopMinion;
+			if (evo.Value is string content) {
+				var data = ((MiCanvasData[])Json.Parse(content))[0];
+				top.TheCanvas.CanvasData = data;
+				top.SetData(data.minion);
+				top.Children = null;
+			}
+			top.RePaint(evo);
 		}
 
 		double RefWidth {

@@ -69,7 +69,7 @@ namespace ScriptSharp {
 				fn();
 			} catch (Exception x) {
 				while (x is TargetInvocationException && x.InnerException != null) x = x.InnerException;
-				Print("error: " + x.GetType().Name + ": " + x.Message); if (Environment.GetEnvironmentVariable("PAGE_TRACE") != null) Print(x.StackTrace);
+				Print("error: " + x.GetType().Name + ": " + x.Message);
 			}
 		}
 

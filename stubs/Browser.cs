@@ -229,10 +229,8 @@ namespace ScriptSharp {
 						if (e.Stopped) return;
 					}
 				}
-				foreach (var h in el.Handlers.Where(h => h.Selector == null && h.Type == e.Type).ToList()) {
-					if (e.ImmediateStopped) break;
+				foreach (var h in el.Handlers.Where(h => h.Selector == null && h.Type == e.Type).ToList())
 					h.Fn(e);
-				}
 				if (e.Stopped) return;
 			}
 		}

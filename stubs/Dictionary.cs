@@ -40,11 +40,6 @@ namespace System {
 			result = Read(binder.Name);
 			return true;
 		}
-
-		public override bool TrySetMember(SetMemberBinder binder, object value) {
-			Map[binder.Name] = value;
-			return true;
-		}
 	}
 }
 
@@ -135,8 +130,6 @@ public class Dictionary : Record, System.Collections.Generic.IEnumerable<Diction
 		set => Map[key] = value;
 	}
 
-	public int Count => Map.Count;
-
 	public void Add(string key, object value) => Map[key] = value;
 
 	public System.Collections.Generic.IEnumerator<DictionaryEntry> GetEnumerator() {
@@ -162,10 +155,6 @@ public class Dictionary<TKey, TValue> : Record, System.Collections.Generic.IEnum
 	}
 
 	public TKey[] Keys => KeysNow().Select(k => (TKey)(object)k).ToArray();
-
-	public int Count => Map.Count;
-
-	public bool ContainsKey(TKey key) => Map.ContainsKey(key.ToString());
 
 	public System.Collections.Generic.IEnumerator<System.Collections.Generic.KeyValuePair<TKey, TValue>> GetEnumerator() {
 		foreach (var key in KeysNow())

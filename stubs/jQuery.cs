@@ -19,13 +19,11 @@ namespace jQueryApi {
 		public int Which;
 		public bool ShiftKey, CtrlKey, AltKey;
 		public int PageX, PageY;
-		internal bool Stopped, ImmediateStopped, Handled;
+		internal bool Stopped, Handled;
 
 		public void PreventDefault() { }
 
 		public void StopPropagation() => Stopped = true;
-
-		public void StopImmediatePropagation() => ImmediateStopped = Stopped = true;
 	}
 
 	public class jQueryPosition : Record {

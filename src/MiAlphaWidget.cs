@@ -17,7 +17,7 @@ namespace MinionsEdit.Classes {
                 return WidgetValue;
             }
             set {
-                _color = GetLive(PropName);
+                _color = GetLive(PropName, "rgba(0,0,0,1)");
                 // Keeps the current red, green and blue and swaps in the selected alpha.
                 _color = new NColor().Parse(_color).A((double)Number.ParseDouble(WidgetValue)).ToRgba();
                 new Evo()

@@ -105,6 +105,7 @@ namespace MinionsEdit.Classes {
 			if(MiUiOp.cancelled) {
 				_element.Plugin<SnapTo>().SnapDump();
 				_element.Plugin<Jewl>().Droppable(new Dictionary("disabled",false));
+				jQuery.Select(MinionEdit.DotGigMe).RemoveClass(MinionEdit.GigMe);
 				MiUiOp.Finish();
 				Finish();
 				return;

@@ -99,14 +99,14 @@ namespace MinionsEdit.Classes
             _content = jQuery.FromHtml(@"<div class='MiEPRight'/>").AppendTo(_Element);
             _tabs = jQuery.FromHtml(@"<ul class='MiEPTabs'/>").AppendTo(_tabsBox);
             // Refocus must run before the tabs are built, since the relative/fixed choice reads
-            // _mm; with no focused element _mm is null and that read throws.
+            // _mm; with no focused element ShowEv closes the panel.
             Refocus();
             Tab("colors", "object colors").Click(ColorsTabEv);
             Tab("border", "object background colors").Click(BorderTabEv);
             Tab("font", "font type and size").Click(FontTabEv);
             Tab("layer", "layer properties").Click(LayerTabEv);
             // Only the opposite of the current sizing mode is offered as a tab.
-            if (!_mm.Data.relative)
+            if (_mm?.Data.relative != true)
                 Tab("relative", "make size relative to containing object")
                     .Click(DestroyEv).Click(MinionEdit.ActiveMakeRelativeEv);
             else

@@ -75,6 +75,7 @@ namespace MinionsEdit.Classes {
 
 		public static void Restore() {
 			TheMinion.RestoreFrom(_snapshot);
+			TheMinion.SaveAsync();
 		}
 	}
 }

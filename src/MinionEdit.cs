@@ -273,6 +273,12 @@ namespace MinionsEdit.Classes {
 			new Evo().FireWith(Save);
 		}
 
+		/// <summary>Shows an undo step and writes it, with no new undo step (the value true).</summary>
+		void RePaintCanvasAndSave(Evo evo) {
+			RePaintCanvas(evo);
+			new Evo().Evoke(TopMinionEdit.SaveAw).SetValue(true).Fire(Await.AsyncAw);
+		}
+
 		public void CenterInParent() {
 			// Center this in its parent.   Called *after* paint to ensure the you have the right sizes in the page when you calc it.
 			// size of the thing to be centered must be in %
@@ -331,14 +337,14 @@ namespace MinionsEdit.Classes {
 			// earlier step exists.
 			var u = (UndoItem)Undo.Prior(PartitionKey);
 			if(u!=null)
-				new Evo().SetValue(u.Buffer).FireWith(RePaintCanvas);
+				new Evo().SetValue(u.Buffer).FireWith(RePaintCanvasAndSave);
 		}
 
 		public void RedoEv(jQueryEvent e) {
 			DomElement.CancelEvent(e);
 			var u = (UndoItem)Undo.Next(PartitionKey);
 			if(u!=null)
-				new Evo().SetValue(u.Buffer).FireWith(RePaintCanvas);
+				new Evo().SetValue(u.Buffer).FireWith(RePaintCanvasAndSave);
 		}
 
 		public static void ActiveDeleteMinionEv(jQueryEvent e) {
@@ -355,14 +361,18 @@ namespace MinionsEdit.Classes {
 
 		public static void ActiveMakeRelativeEv(jQueryEvent e) {
 			DomElement.CancelEvent(e);
-			if(FocusOrFlash && ActiveFocus.Parent != null)
+			if(FocusOrFlash && ActiveFocus.Parent != null) {
 				ActiveFocus.ConvertToRelativeMetrics(ActiveFocus.Parent);
+				ActiveFocus.SaveAsync();
+			}
 		}
 
 		public static void ActiveMakeFixedEv(jQueryEvent e) {
 			DomElement.CancelEvent(e);
-			if(FocusOrFlash && ActiveFocus.Parent != null)
+			if(FocusOrFlash && ActiveFocus.Parent != null) {
 				ActiveFocus.ConvertToFixedMetrics(ActiveFocus.Parent);
+				ActiveFocus.SaveAsync();
+			}
 		}
 
 		public static void ActivePasteEv(jQueryEvent e) {
@@ -386,7 +396,7 @@ namespace MinionsEdit.Classes {
 		public override void RePaint(Evo evo) {
 			// The focus is dropped before repainting because the focused element is about to be
 			// rebuilt.
-			if(ActiveFocus!=null && ActiveFocus.Id==Id)
+			if(ActiveFocus!=null && (ActiveFocus.Id==Id || TopMinion==this))
 				ActiveFocus = null;
 			Evo.Trigger(MaskOffEv);
 			base.RePaint(evo);

@@ -75,6 +75,7 @@ namespace MinionsEdit.Classes {
 					PasteClosure(aw, i);
 				}
 				aw.AddDx(a => Storage.SetLocal("CopyBuffer", grplst))
+				.AddDx(a => _whereTo.SaveAsync())
 				.Commit();
 			}
 		}

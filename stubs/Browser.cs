@@ -238,7 +238,11 @@ namespace ScriptSharp {
 		// The page
 		static void Boot() {
 			Doc = new HtmlParser().ParseDocument("<html><head></head><body></body></html>");
-			Now = 1000000;
+			// The clock starts at the real time, as a browser's does, in milliseconds; kept within an int, which
+			// Date.GetTime gives, for the next twelve days of virtual time.
+			Now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() % (1 << 30);
+			// JavaScript writes and reads numbers the same under every locale.
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			Script.Reset();
 		}
 

@@ -5,7 +5,7 @@ namespace MinionsEdit.Tests {
 	public class DragTests {
 		static string Hello(Page page) => Regex.Match(page.Dump("#hello"), "top: [^;]+; left: [^;]+; width: [^;]+; height: [^;]+;").Value;
 
-		static string SavedPos(Page page, string id) =>
+		internal static string SavedPos(Page page, string id) =>
 			Regex.Match(page.Blob, "\"id\": \"" + id + "\",(?:.|\\n)*?\"pos\": \\{\\s*\"top\": ([\\d.]+),\\s*\"left\": ([\\d.]+)").Groups is var g ? Round(g[1].Value) + "," + Round(g[2].Value) : null;
 
 		static string Round(string n) => System.Math.Round(double.Parse(n, System.Globalization.CultureInfo.InvariantCulture), 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -38,8 +38,11 @@ namespace MinionsEdit.Tests {
 		[Fact]
 		public void EscapeDuringADragPutsTheMinionBack() {
 			var page = new Page();
-			page.Do("hover #hello", "mousedown #hello", "mousemove 100 100", "key Escape");
+			page.Do("hover #hello", "mousedown #hello", "mousemove 100 100", "key Escape", "mouseup");
 			Assert.Equal("top: 40px; left: 40px; width: 200px; height: 60px;", Hello(page));
+			// Later drags still snap to it: the dot's left edge, 245, snaps to its right edge at 242.
+			page.Do("leave #hello", "drag #dot -455 -455");
+			Assert.Contains("left: 242px;", page.Dump("#dot"));
 		}
 	}
 
@@ -95,6 +98,8 @@ namespace MinionsEdit.Tests {
 			Assert.Matches("id=\"m\\w+\"[^>]*><div><div class=\"GigC\">Hello", page.Dump("#inner"));
 			Assert.Contains("top: 40px; left: 40px;", page.Dump("#hello"));
 			Assert.DoesNotContain("DropMask", page.Dump("#canvas"));
+			Assert.Equal("40,40", DragTests.SavedPos(page, "hello"));
+			Assert.Matches("\"id\": \"m\\w+\"", page.Blob);
 		}
 
 		[Fact]
@@ -102,6 +107,8 @@ namespace MinionsEdit.Tests {
 			var page = DropHelloIntoInner("click .MiPopChoice li:nth-child(2) a");
 			Assert.Matches("id=\"m\\w+\"[^>]*><div><div class=\"GigC\">Hello", page.Dump("#inner"));
 			Assert.Equal("", page.Dump("#hello"));
+			Assert.DoesNotContain("\"hello\"", page.Blob);
+			Assert.Matches("\"id\": \"m\\w+\"", page.Blob);
 		}
 
 		[Fact]
@@ -118,6 +125,7 @@ namespace MinionsEdit.Tests {
 				Assert.Contains("top: 40px; left: 40px;", page.Dump("#hello"));
 				Assert.DoesNotContain("GigC\">Hello", page.Dump("#inner"));
 				Assert.Equal("", page.Dump(".MiPopChoice"));
+				Assert.Equal("40,40", DragTests.SavedPos(page, "hello"));
 			}
 		}
 

@@ -59,10 +59,14 @@ namespace MinionsEdit.Tests {
 		[Fact]
 		public void CopyAndPasteGiveANewMinionWithNewIds() {
 			var page = new Page();
-			page.Do("hover #hello", "key ctrl+C", "leave #hello", "hover #box", "key ctrl+V");
+			page.Do("hover #hello", "key ctrl+C", "leave #hello", "hover #box", "key ctrl+V", "key ctrl+V");
 			var box = page.Dump("#box");
 			Assert.Matches("<div class=\"Gig Pasted\" id=\"m\\w+\"[^>]*top: 40px; left: 40px; width: 200px; height: 60px;[^>]*><div><div class=\"GigC\">Hello</div></div>", box);
 			Assert.Single(Regex.Matches(page.Dump("#canvas"), "id=\"hello\""));
+			Assert.Equal(2, Regex.Matches(page.Blob, "\"id\": \"m\\w+\"").Count);
+			// A repaint of the unchanged data keeps the children pasted since it was painted.
+			page.Do("key ctrl+R");
+			Assert.Equal(2, Regex.Matches(page.Dump("#box"), "id=\"m\\w+\"").Count);
 		}
 
 		[Fact]

@@ -20,6 +20,10 @@ namespace MinionsEdit.Tests {
 			Assert.Contains("id=\"hello\" style=\"color: rgba(255, 0, 0, 1); position: absolute; top: 10px; left: 10px; width: 100px; height: 30px;\"", page.Dump("#hello"));
 			Assert.Contains("\"color\": \"rgba(255, 0, 0, 1)\"", page.Blob);
 			Assert.Equal("", page.Dump(".Ask") + page.Dump("#Hider"));
+			// The edited data of the children is painted and saved too.
+			page.Do("hover #box", "key ctrl+E", "type .Content {\"id\": \"box\", \"css\": {}, \"dim\": {\"width\": 300, \"height\": 200}, \"minions\": {\"inner\": {\"id\": \"inner\", \"css\": {\"color\": \"rgba(255, 0, 0, 1)\"}, \"html\": \"Edited\"}}}", "click .OkBtn");
+			Assert.Contains("style=\"color: rgba(255, 0, 0, 1);", page.Dump("#inner"));
+			Assert.Contains("\"html\": \"Edited\"", page.Blob);
 		}
 
 		[Fact]

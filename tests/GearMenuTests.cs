@@ -41,7 +41,7 @@ namespace MinionsEdit.Tests {
 		}
 
 		[Fact]
-		public void UndoAndRedoShowTheSavedStatesAndANewSaveDropsTheRedo() {
+		public void UndoAndRedoShowAndWriteTheSavedStatesAndANewSaveDropsTheRedo() {
 			var page = new Page();
 			page.Do("hover #hello");
 			Choose(page, "Text");
@@ -49,11 +49,19 @@ namespace MinionsEdit.Tests {
 			Choose(page, "Undo");
 			Assert.NotEqual("", page.Dump("#canvas>.TextItem"));
 			Assert.Equal("", page.Dump("#canvas>.Button"));
+			Assert.DoesNotContain("\"Button\"", page.Blob);
+			// The whole page is painted anew, so nothing keeps the focus.
+			Assert.Contains("FlashWindow", page.Do("key F"));
+			page.Do("hover #hello");
 			Choose(page, "Undo");
 			Assert.Equal("", page.Dump("#canvas>.TextItem"));
+			Assert.DoesNotContain("TextItem", page.Blob);
 			Assert.DoesNotContain("Undo", page.Dump(".PopMenu"));
+			page.Do("hover #hello");
 			Choose(page, "Redo");
 			Assert.NotEqual("", page.Dump("#canvas>.TextItem"));
+			Assert.Contains("\"TextItem\"", page.Blob);
+			Assert.DoesNotContain("\"Button\"", page.Blob);
 			page.Do("hover #hello", "key B");
 			Assert.DoesNotContain("Redo", page.Dump(".PopMenu"));
 		}

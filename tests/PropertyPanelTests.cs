@@ -16,7 +16,11 @@ namespace MinionsEdit.Tests {
 		[Fact]
 		public void RightClickOpensThePanelBesideTheMinionAndShiftLeavesItToTheBrowser() {
 			var page = new Page();
+			// With nothing focused the panel closes at once and hovering works again.
+			Assert.DoesNotContain("error", page.Do("rightclick #hello"));
+			Assert.Equal("", page.Dump(".MiEditPanel") + page.Dump(".Glass"));
 			page.Do("hover #hello", "rightclick #hello shift");
+			Assert.Contains("MinionMask", page.Dump("#hello"));
 			Assert.Equal("", page.Dump(".MiEditPanel"));
 			page.Do("rightclick #hello");
 			var panel = page.Dump(".MiEditPanel");
@@ -42,6 +46,9 @@ namespace MinionsEdit.Tests {
 		[Fact]
 		public void ColorsKeepTheOpacityAndTheOpacityKeepsTheColor() {
 			var page = Open("hello", "1");
+			// A missing colour is taken as opaque black.
+			page.Do("choose .MiEPBox:nth-child(2) select 0.3");
+			Assert.Contains("background-color: rgba(0, 0, 0, 0.3);", Style(page, "hello"));
 			page.Do("click .MiEPBox:nth-child(1) td[title='rgb(255, 0, 0)']", "choose .MiEPBox:nth-child(1) select 0.5");
 			Assert.Contains("color: rgba(255, 0, 0, 0.5);", Style(page, "hello"));
 			page.Do("click .MiEPBox:nth-child(1) td[title='rgb(0, 0, 255)']");
@@ -78,10 +85,12 @@ namespace MinionsEdit.Tests {
 			var page = Open("hello", "5");
 			Assert.Equal("", page.Dump(".MiEditPanel"));
 			Assert.Contains("top: 6.666666666666667%; left: 5%; width: 25%; height: 10%;", Style(page, "hello"));
+			Assert.Matches("\"id\": \"hello\",\\s*\"relative\": true", page.Blob);
 			page.Do("hover #hello", "rightclick #hello");
 			Assert.Contains(">fixed<", page.Dump(".MiEPTabs"));
 			page.Do("click .MiEPTabs li:nth-child(5)");
 			Assert.Contains("top: 40px; left: 40px; width: 200px; height: 60px;", Style(page, "hello"));
+			Assert.Matches("\"id\": \"hello\",\\s*\"relative\": false", page.Blob);
 			page.Do("hover #hello", "rightclick #hello", "click .MiEPTabs li:nth-child(6)");
 			Assert.Contains("Remove for sure?", page.Dump(".Ask"));
 			page.Do("click .OkBtn");

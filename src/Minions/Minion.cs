@@ -76,6 +76,7 @@ namespace Minions.Classes {
 		MiCanvas _canvas;
 		string _partitionKey;
 		string _rowKey;
+		MinionData _painted;
 
 		public MinionData Data;
 		public jQueryObject Element;
@@ -168,6 +169,7 @@ namespace Minions.Classes {
 		public virtual Minion Paint() {
 			if (Element == null)
 				Element = jQuery.FromHtml("<div class='Gig'/>").AppendTo(Parent == null ? jQuery.FromElement(Document.Body) : Parent.Element);
+			_painted = Data;
 			Element.Attribute("id", Id).Attribute("style", "").Html(Data.html ?? "");
 			if (Data.classNames != null)
 				Element.AddClass(Data.classNames);
@@ -186,7 +188,8 @@ namespace Minions.Classes {
 		}
 
 		public virtual void RePaint(Evo evo) {
-			Data = LiveData;
+			if (Data == _painted)
+				Data = LiveData;
 			Paint();
 		}
 
@@ -197,7 +200,6 @@ namespace Minions.Classes {
 				var data = ((MiCanvasData[])Json.Parse(content))[0];
 				top.TheCanvas.CanvasData = data;
 				top.SetData(data.minion);
-				top.Children = null;
 			}
 			top.RePaint(evo);
 		}

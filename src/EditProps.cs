@@ -21,7 +21,7 @@ namespace MinionsEdit.Classes {
             _src = cssD; // for 'full' mode
 
             // Accepts either a wrapper holding a css member or the css object itself.
-            cssD = cssD.css ?? cssD;
+            cssD = cssD?.css ?? cssD;
 
             const short rkW = 340;
             const short rkH = 380;

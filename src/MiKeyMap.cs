@@ -43,8 +43,7 @@ namespace MinionsEdit.Classes
                 .Live("mouseleave.Minion", MinionEdit.MouseOutEv)
                 .Live("contextmenu.Minion", MiPropPanel.Ev)
                 .Live("dblclick.Minion", MiMapActions.EditMinionContent);
-            // This handler has no Minion namespace, so RemoveEvents leaves it bound.
-            jQuery.Document.Bind("contextmenu", e => {
+            jQuery.Document.Bind("contextmenu.Minion", e => {
                 Evo.Trigger("PageManagerEv", e);
             });
         }

@@ -10,9 +10,9 @@ namespace MinionsEdit.Classes {
             _mm = mm;
             jQueryApi.jQueryPosition p = _mm.Element.Position();
             // The ratios are fixed here, so later snags scale by the item's state at construction.
-            // For example, stored left 20 over rendered left 40 gives 0.5.
-            _ratioX = _mm.Data.pos.Left / p.Left;
-            _ratioY = _mm.Data.pos.Top / p.Top;
+            // For example, stored width 20 over rendered width 40 gives 0.5.
+            _ratioX = _mm.Data.dim.width / _mm.Element.GetWidth();
+            _ratioY = _mm.Data.dim.height / _mm.Element.GetHeight();
         }
 
         public void SnagLivePosition() {

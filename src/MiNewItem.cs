@@ -48,7 +48,8 @@ namespace MinionsEdit.Classes {
         public void AddButton() {
             // Button template: absolute positioning, full scale, no font handling, sized 80 by 30.
             string data = "{\r\n\t                    \"id\": \"" + global::Nsb.Classes.Formulas.NewId + "\",\r\n\t                    \"css\": {\r\n\t\t                    \"font-family\": \"Calibri\",\r\n\t\t                    \"font-size\": \"16pt\"\r\n\t                    },\r\n                        \"scale\": 1,\n\t                    \"dim\": {\r\n\t\t                    \"width\": 80,\r\n\t\t                    \"height\": 30\r\n\t                    },\r\n\t                    \"pos\": {\r\n\t\t                    \"top\": 112.5,\r\n\t\t                    \"left\": 20\r\n\t                    },\r\n\t                    \"relative\": false,\r\n                        \"hasFont\": false,\r\n\t                    \"html\": \"<div><button class='GigC'>button</button></div>\",\r\n\t                    \"hasHeight\": true,\r\n\t                    \"type\": \"Button\",\r\n\t                    \"classNames\": \"Button\",\r\n                        \"absoluteParentWidth\": 320,\n                        \"absoluteParentHeight\": 480\n                    }";
-            AddItem(data);
+            if (MiCanvasEdit.PrimaryCanvasEdit != null)
+                AddItem(data);
         }
     }
 }

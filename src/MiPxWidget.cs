@@ -13,8 +13,9 @@ namespace MinionsEdit.Classes {
                 return Number.ParseInt(v) == 0 ? "remove" : v + "px";
             }
             set {
-                // Strips units so "4px" matches the option "4".
-                value = Number.ParseInt(value).ToString();
+                // Strips units so "4px" matches the option "4"; a value with no number selects "0".
+                double v = Number.ParseInt(value);
+                value = Number.IsNaN(v) ? null : v.ToString();
                 _sel.Value(value ?? "0");
             }
         }

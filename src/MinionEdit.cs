@@ -316,7 +316,7 @@ namespace MinionsEdit.Classes {
 			if(!MaskSleeping) {
 				var me = GetMinionFromEv(e);
 				// Ignore small minions. Good for things like toolbars.
-				if(me.Element.GetWidth() >= MinSize) {
+				if(me?.Element.GetWidth() >= MinSize) {
 					ActiveFocus = me;
 					Evo.Trigger(MaskOnEv,ActiveFocus);
 				}

@@ -60,10 +60,10 @@ namespace MinionsEdit.Classes {
                         // In the eight-digit form the first pair is taken as alpha and the rest as
                         // red, green and blue.
                         v = Capture(c, (RegularExpression)Script.Literal("/^#([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])$/i"), "['$2','$3','$4','$1']");
-                        v[3] = (100 / (int)Number.ParseInt((string)v[3], 16)).ToString().Substr(0, 4);
+                        v[3] = (Number.ParseInt((string)v[3], 16) / 255).ToString().Substr(0, 4);
                     } else if (c.Length == 5) {
                         v = Capture(c, (RegularExpression)Script.Literal("/^#([\\dA-F])([\\dA-F])([\\dA-F])([\\dA-F])$/i"), "['$2$2','$3$3','$4$4','$1$1']");
-                        v[3] = (100 / (int)Number.ParseInt((string)v[3], 16)).ToString().Substr(0, 4);
+                        v[3] = (Number.ParseInt((string)v[3], 16) / 255).ToString().Substr(0, 4);
                     }
                 }
             }

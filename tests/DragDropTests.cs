@@ -33,6 +33,9 @@ namespace MinionsEdit.Tests {
 			page.Do("hover #inner", "drag #inner 30 0 alt");
 			Assert.Contains("left: 16.666666666666664%;", page.Dump("#inner"));
 			Assert.Equal("20,50", SavedPos(page, "inner"));
+			// From the parent's corner too.
+			page.Do("drag #inner -50 -20 alt", "drag #inner 30 10 alt");
+			Assert.Equal("10,30", SavedPos(page, "inner"));
 		}
 
 		[Fact]

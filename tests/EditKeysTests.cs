@@ -26,6 +26,12 @@ namespace MinionsEdit.Tests {
 			Assert.DoesNotContain("MinionMask", page.Dump("#dot"));
 			page.Do("hover #hello", "rightclick #hello", "hover #box");
 			Assert.DoesNotContain("MinionMask", page.Dump("#box"));
+			// Hovering a hidden minion does not rebuild its hidden mask over and over.
+			page = new Page();
+			page.Do("hover #hello", "key ctrl+E", "type .Content {\"id\": \"hello\", \"css\": {\"display\": \"none\"}, \"dim\": {\"width\": 200, \"height\": 60}}", "click .OkBtn");
+			Assert.DoesNotContain("error", page.Do("hover #hello"));
+			page.Do("leave #hello", "hover #box");
+			Assert.Contains("MinionMask", page.Dump("#box"));
 		}
 	}
 

@@ -57,6 +57,13 @@ namespace MinionsEdit.Tests {
 			page.Do("click .MiEPBox:nth-child(2) span[title='transparent']", "click .MiEPBox:nth-child(1) span[title='none']");
 			Assert.Contains("background-color: transparent;", Style(page, "hello"));
 			Assert.DoesNotContain(" color:", Style(page, "hello"));
+			// Hex colours carry their alpha first: #AARRGGBB and #ARGB.
+			page = new Page();
+			page.Do("hover #hello", "key ctrl+E", "type .Content {\"id\": \"hello\", \"css\": {\"color\": \"#800000ff\", \"background-color\": \"#f00f\"}, \"dim\": {\"width\": 200, \"height\": 60}}",
+				"click .OkBtn", "hover #hello", "rightclick #hello", "click .MiEPTabs li:nth-child(1)");
+			Assert.Contains("<option value=\"1\" selected=\"\">100</option>", page.Dump(".MiEPBox:nth-child(2) select"));
+			page.Do("click .MiEPBox:nth-child(1) td[title='rgb(255, 0, 0)']");
+			Assert.Contains("color: rgba(255, 0, 0, 0.5);", Style(page, "hello"));
 		}
 
 		[Fact]
@@ -78,6 +85,7 @@ namespace MinionsEdit.Tests {
 			Assert.Contains("padding-top: 4px;", Style(page, "box"));
 			page.Do("choose " + Box2 + ":nth-child(7) select 0");
 			Assert.DoesNotContain("padding-top", Style(page, "box"));
+			Assert.Contains("<option value=\"0\" selected=\"\">0</option>", page.Dump(Box2 + ":nth-child(7) select"));
 		}
 
 		[Fact]

@@ -19,7 +19,7 @@ namespace MinionsEdit.Classes {
             set {
                 _color = GetLive(PropName, "rgba(0,0,0,1)");
                 // Keeps the current red, green and blue and swaps in the selected alpha.
-                _color = new NColor().Parse(_color).A((double)Number.ParseDouble(WidgetValue)).ToRgba();
+                _color = new NColor().Parse(_color).A(Number.ParseDouble(WidgetValue)).ToRgba();
                 new Evo()
                     .SetValue(PropName, _color)
                     .Evoke(MinionEdit.ActiveFocus.SetCssEvo)

@@ -14,12 +14,11 @@ namespace MinionsEdit.Classes {
                 return Target.GetHtml();
             }
             set {
-                double dd = Number.ParseDouble(value);
-                double ddd = Number.IsNaN(dd) ? 0 : dd;
-                dd = Math.Round(ddd);
+                double size = Number.ParseDouble(value);
+                size = Math.Round(Number.IsNaN(size) ? 0 : size);
                 jQuery.Select(".MiEPBorderSelect", Element)
                     .RemoveClass("MiEPBorderSelect");
-                Element.Find("div[title='" + dd + "']")
+                Element.Find("div[title='" + size + "']")
                     .AddClass("MiEPBorderSelect");
             }
         }

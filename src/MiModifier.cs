@@ -8,7 +8,6 @@ namespace MinionsEdit.Classes {
         readonly double _ratioY;
         public MiModifier(Minions.Classes.Minion mm) {
             _mm = mm;
-            jQueryApi.jQueryPosition p = _mm.Element.Position();
             // The ratios are fixed here, so later snags scale by the item's state at construction.
             // For example, stored width 20 over rendered width 40 gives 0.5.
             _ratioX = _mm.Data.dim.width / _mm.Element.GetWidth();
@@ -16,7 +15,7 @@ namespace MinionsEdit.Classes {
         }
 
         public void SnagLivePosition() {
-            Minions.Classes.Pos pos = (Minions.Classes.Pos)(dynamic)_mm.Element.Position();
+            Minions.Classes.Pos pos = (Minions.Classes.Pos)_mm.Element.Position();
             // Only relative items store scaled coordinates; absolute items keep the rendered
             // pixels unchanged.
             if (_mm.Data.relative) {

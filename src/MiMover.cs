@@ -73,7 +73,7 @@ namespace MinionsEdit.Classes {
 			});
 
 			//LESSON. ALWAYS get the outer size & offset with $(".GigMe") at drag start.  Never hack w .Width()+1px BS!!
-			StOff = (Pos)(dynamic)_element.GetOffset();
+			StOff = (Pos)_element.GetOffset();
 			StDim.width = _element.GetOuterWidth();
 			StDim.height = _element.GetOuterHeight();
 			// Tilt
@@ -150,7 +150,7 @@ namespace MinionsEdit.Classes {
 
 			if(_element.Length>0) {
 				_mm.GetScales();
-				StOff = (Pos)(dynamic)_element.GetOffset();
+				StOff = (Pos)_element.GetOffset();
 				StDim.width = _element.GetOuterWidth();
 				StDim.height = _element.GetOuterHeight();
 				_bdrX = StDim.width - _element.GetWidth();

@@ -141,7 +141,7 @@ namespace MinionsEdit.Classes {
 		}
 
 		public static void ReIdReset() {
-			_reIds = (Dictionary<string, string>)(dynamic)new Dictionary();
+			_reIds = new Dictionary();
 		}
 
 		public static string ReId(string id) {

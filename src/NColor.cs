@@ -60,10 +60,10 @@ namespace MinionsEdit.Classes {
                         // In the eight-digit form the first pair is taken as alpha and the rest as
                         // red, green and blue.
                         v = Capture(c, (RegularExpression)Script.Literal("/^#([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])$/i"), "['$2','$3','$4','$1']");
-                        v[3] = (Number.ParseInt((string)v[3], 16) / 255).ToString().Substr(0, 4);
+                        v[3] = (Number.ParseInt(v[3], 16) / 255).ToString().Substr(0, 4);
                     } else if (c.Length == 5) {
                         v = Capture(c, (RegularExpression)Script.Literal("/^#([\\dA-F])([\\dA-F])([\\dA-F])([\\dA-F])$/i"), "['$2$2','$3$3','$4$4','$1$1']");
-                        v[3] = (Number.ParseInt((string)v[3], 16) / 255).ToString().Substr(0, 4);
+                        v[3] = (Number.ParseInt(v[3], 16) / 255).ToString().Substr(0, 4);
                     }
                 }
             }
@@ -73,10 +73,10 @@ namespace MinionsEdit.Classes {
             // Hex input parses in base 16 and the rgb forms in base 10; alpha is always parsed as
             // a decimal.
             int hex = (c.Substr(0,1) == "#") ? 16 : 10;
-            Red = (int)Number.ParseInt((string)v[0], hex);
-            Green = (int)Number.ParseInt((string)v[1], hex);
-            Blue = (int)Number.ParseInt((string)v[2], hex);
-            Alpha = Number.ParseDouble((string)v[3]);
+            Red = (int)Number.ParseInt(v[0], hex);
+            Green = (int)Number.ParseInt(v[1], hex);
+            Blue = (int)Number.ParseInt(v[2], hex);
+            Alpha = Number.ParseDouble(v[3]);
             return this;
         }
     }

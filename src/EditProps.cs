@@ -23,14 +23,14 @@ namespace MinionsEdit.Classes {
             // Accepts either a wrapper holding a css member or the css object itself.
             cssD = cssD?.css ?? cssD;
 
-            const short rkW = 340;
-            const short rkH = 380;
+            const short width = 340;
+            const short height = 380;
 
             var k = cssD ?? Rx.Literal("{}");
 
             var customSize = new Dictionary {
-                {"width",rkW.ToPx()},
-                {"height",rkH.ToPx()},
+                {"width",width.ToPx()},
+                {"height",height.ToPx()},
             };
 
             // Strips the outer braces and tabs so the user edits bare "key": value lines; RePkg
@@ -129,8 +129,8 @@ namespace MinionsEdit.Classes {
 
             DomElement.CancelEvent(e);
 
-            const short rkW = 500;
-            const short rkH = 600;
+            const short width = 500;
+            const short height = 600;
             var hlpId = "EditCssHelpTxt";
 
             // Inserted after the dialog and positioned over its top so the help covers the editor.
@@ -138,14 +138,14 @@ namespace MinionsEdit.Classes {
                 .InsertAfter(base.Element)
                 .CSS(new Dictionary {
                     { "position", "absolute" },
-                    { "width", rkW },
-                    { "height", rkH },
+                    { "width", width },
+                    { "height", height },
                     {"border","5px solid green"},
                     {"background","#FFC"},
                 })
-                .Bind("keydown", (e3) => {
-                    if (e3.Which == 27) //Esc
-                        CloseHelpEv(e3);
+                .Bind("keydown", (keyEvent) => {
+                    if (keyEvent.Which == 27) //Esc
+                        CloseHelpEv(keyEvent);
                 })
                 .Plugin<Jewl>().Position(new Dictionary {
                     {"my","top center"},

@@ -25,10 +25,10 @@ namespace MinionsEdit.Classes {
                 // Trailing units are dropped by the integer parse, and unparsable values select
                 // cell 0.
                 double v = Number.ParseInt(value);
-                string vv = Number.IsNaN(v) ? "0" : v.ToString();
+                string title = Number.IsNaN(v) ? "0" : v.ToString();
                 jQuery.Select(".MiEPBorderSelect", Element)
                     .RemoveClass("MiEPBorderSelect");
-                Element.Find("div[title='" + vv + "']")
+                Element.Find("div[title='" + title + "']")
                     .AddClass("MiEPBorderSelect");
             }
         }

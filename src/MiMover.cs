@@ -196,9 +196,9 @@ namespace MinionsEdit.Classes {
 				_pageScaleX = _mm.Data.dim.width/_element.GetWidth();
 				_pageScaleY = _mm.Data.dim.height/_element.GetHeight();
 				SnapResizePaint(wd, ht);
-				var wd1 = _element.GetOuterWidth();
-				var ht1 = _element.GetOuterHeight();
-				IPos = _element.Plugin<SnapTo>().SnapDim(StOff.Left+wd1,StOff.Top+ht1,Math.Round(wd1/2),Math.Round(ht1/2));
+				var outerWd = _element.GetOuterWidth();
+				var outerHt = _element.GetOuterHeight();
+				IPos = _element.Plugin<SnapTo>().SnapDim(StOff.Left+outerWd,StOff.Top+outerHt,Math.Round(outerWd/2),Math.Round(outerHt/2));
 			}
 		}
 

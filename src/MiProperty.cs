@@ -16,11 +16,11 @@ namespace MinionsEdit.Classes {
         protected virtual string GetLive(string propName) => GetLive(propName, null);
 
         /// <summary>
-        /// Reads a CSS value from the focused item through its getter evo. It falls back to deef
-        /// when the response is not a string.
+        /// Reads a CSS value from the focused item through its getter evo. It falls back to
+        /// defaultValue when the response is not a string.
         /// </summary>
-        protected virtual string GetLive(string propName, string deef) {
-            string v = deef;
+        protected virtual string GetLive(string propName, string defaultValue) {
+            string v = defaultValue;
             new Evo()
                 .SetValue(propName, null)
                 .Evoke(MinionEdit.ActiveFocus.GetCssEvo)
@@ -142,8 +142,8 @@ namespace MinionsEdit.Classes {
             string v = LiveValue;
         }
 
-        public MiProperty SetDefault(string deef) {
-            DefaultValue = deef;
+        public MiProperty SetDefault(string defaultValue) {
+            DefaultValue = defaultValue;
             return this;
         }
 

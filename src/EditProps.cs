@@ -144,7 +144,7 @@ namespace MinionsEdit.Classes {
                     {"background","#FFC"},
                 })
                 .Bind("keydown", (keyEvent) => {
-                    if (keyEvent.Which == 27) //Esc
+                    if (keyEvent.Which == (int)Key.Escape)
                         CloseHelpEv(keyEvent);
                 })
                 .Plugin<Jewl>().Position(new Dictionary {

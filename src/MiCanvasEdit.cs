@@ -51,7 +51,7 @@ namespace MinionsEdit.Classes {
 					// When noUndo is true the blob is still written, but no undo step is added.
 					if(!noUndo) {
 						Undo.Save(new UndoItem(cd), PartitionKey);
-						Evo.Trigger("RedrawPageGear");
+						Evo.Trigger(EvoEvents.RedrawPageGear);
 					}
 					LastSaved = cd;
 					Evo.TriggerAw(awp,"StoreBlobAw",new Dictionary(
@@ -59,13 +59,13 @@ namespace MinionsEdit.Classes {
 						"rowKey",RowKey,
 						"content",cd,
 						"backup",true));
-					Evo.Trigger("OnPageSave");
+					Evo.Trigger(EvoEvents.OnPageSave);
 				} else
 					awp.Done();
 			})
 			.AddDx((Await a)=> {
 				// This step runs after the save step whether or not the content changed.
-				Evo.Trigger("SetPageHeight");
+				Evo.Trigger(EvoEvents.SetPageHeight);
 			})
 			.Commit();
 		}

@@ -44,7 +44,7 @@ namespace MinionsEdit.Classes
                 .Live("contextmenu.Minion", MiPropPanel.Ev)
                 .Live("dblclick.Minion", MiMapActions.EditMinionContent);
             jQuery.Document.Bind("contextmenu.Minion", e => {
-                Evo.Trigger("PageManagerEv", e);
+                Evo.Trigger(MinionEdit.PageManagerEv, e);
             });
         }
 

@@ -74,7 +74,7 @@ namespace MinionsEdit.Classes {
         public void QueSave() {
             // Marks the panel for saving and triggers the rubberband mask for the focused item.
             _panel.QueSave = true;
-            Evo.Trigger("MaskRubberbandEv", MinionEdit.ActiveFocus);
+            Evo.Trigger(MinionEdit.MaskRubberbandEv, MinionEdit.ActiveFocus);
         }
 
         public MiPropPage NewBox() {

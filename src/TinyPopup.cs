@@ -44,7 +44,7 @@ namespace MinionsEdit.Classes {
 		}
 
 		protected virtual void KeysEv(jQueryEvent e) {
-			if (e.Which == 27) CancelEv(e);
+			if (e.Which == (int)Key.Escape) CancelEv(e);
 		}
 
 		protected virtual void CancelEv(jQueryEvent e) {

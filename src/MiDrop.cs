@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Html;
 using jQueryApi;
+using Awaiter;
 using Minions;
 using Nsb.Classes;
 
@@ -94,7 +95,7 @@ namespace MinionsEdit.Classes
             {
                 // With Alt held the element stays where it was dragged, with no popup; the call is
                 // queued through Awaiter rather than run inline.
-                new Awaiter.Await().AddDx(w => DropMove(e)).Commit();
+                new Await().AddDx(w => DropMove(e)).Commit();
             }
             else if (slider.Parent == null || slider.Parent.Id != mm.Id)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using jQueryApi;
+using Minions.Classes;
 
 namespace MinionsEdit.Classes {
     [IgnoreNamespace]
@@ -25,7 +26,7 @@ namespace MinionsEdit.Classes {
         protected override string LiveValue {
             get {
                 // The live size passes through Minion.PtStr before it reaches the widget.
-                return global::Minions.Classes.Minion.PtStr(base.LiveValue);
+                return Minion.PtStr(base.LiveValue);
             }
             set {
                 base.LiveValue = value + "pt";

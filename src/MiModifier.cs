@@ -1,12 +1,13 @@
 using System.Runtime.CompilerServices;
+using Minions.Classes;
 
 namespace MinionsEdit.Classes {
     [IgnoreNamespace]
     public class MiModifier {
-        readonly Minions.Classes.Minion _mm;
+        readonly Minion _mm;
         readonly double _ratioX;
         readonly double _ratioY;
-        public MiModifier(Minions.Classes.Minion mm) {
+        public MiModifier(Minion mm) {
             _mm = mm;
             // The ratios are fixed here, so later snags scale by the item's state at construction.
             // For example, stored width 20 over rendered width 40 gives 0.5.
@@ -15,7 +16,7 @@ namespace MinionsEdit.Classes {
         }
 
         public void SnagLivePosition() {
-            Minions.Classes.Pos pos = (Minions.Classes.Pos)_mm.Element.Position();
+            Pos pos = (Pos)_mm.Element.Position();
             // Only relative items store scaled coordinates; absolute items keep the rendered
             // pixels unchanged.
             if (_mm.Data.relative) {
@@ -23,7 +24,7 @@ namespace MinionsEdit.Classes {
                 pos.Left *= _ratioX;
             }
             // Stored through Pos.Clone rather than as the jQuery position object itself.
-            _mm.Data.pos = Minions.Classes.Pos.Clone(pos);
+            _mm.Data.pos = Pos.Clone(pos);
         }
     }
 }

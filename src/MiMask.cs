@@ -62,13 +62,13 @@ namespace MinionsEdit.Classes
         {
             // Offsets are the element's top and left border widths plus 3, so a 2px border puts
             // the mask at -5,-5, just outside the border.
-            var bord = Number.ParseInt(el.GetCSS("border-top-width")) + 3;
-            var lt = Number.ParseInt(el.GetCSS("border-left-width")) + 3;
+            var top = Number.ParseInt(el.GetCSS("border-top-width")) + 3;
+            var left = Number.ParseInt(el.GetCSS("border-left-width")) + 3;
             _pos = new Pos();
             _wd = el.GetOuterWidth();
             _ht = el.GetOuterHeight();
-            _pos.Top -= bord;
-            _pos.Left -= lt;
+            _pos.Top -= top;
+            _pos.Left -= left;
         }
         private static void ReMask(Minion mm)
         {

@@ -150,16 +150,16 @@ namespace MinionsEdit.Classes {
 		}
 
 		public static void ReIdChildren(MinionData md) {
-			List<string> deli = new List<string>();
+			List<string> oldIds = new List<string>();
 			if (md.minions != null) {
 				foreach (KeyValuePair<string, MinionData> i in md.minions) {
-					deli.Add(i.Key);
+					oldIds.Add(i.Key);
 					i.Value.id = ReId(i.Value.id);
 					md.minions[i.Value.id] = i.Value;
 					ReIdChildren(i.Value);
 				}
 			}
-			foreach (var key in deli) Type.DeleteField(md.minions, key);
+			foreach (var key in oldIds) Type.DeleteField(md.minions, key);
 		}
 	}
 }

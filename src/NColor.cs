@@ -72,10 +72,10 @@ namespace MinionsEdit.Classes {
             }
             // Hex input parses in base 16 and the rgb forms in base 10; alpha is always parsed as
             // a decimal.
-            int hex = (c.Substr(0,1) == "#") ? 16 : 10;
-            Red = (int)Number.ParseInt(v[0], hex);
-            Green = (int)Number.ParseInt(v[1], hex);
-            Blue = (int)Number.ParseInt(v[2], hex);
+            int radix = (c.Substr(0,1) == "#") ? 16 : 10;
+            Red = (int)Number.ParseInt(v[0], radix);
+            Green = (int)Number.ParseInt(v[1], radix);
+            Blue = (int)Number.ParseInt(v[2], radix);
             Alpha = Number.ParseDouble(v[3]);
             return this;
         }

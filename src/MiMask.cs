@@ -103,8 +103,8 @@ namespace MinionsEdit.Classes
                 _sizer.CSS(new Dictionary(
                     "top", _ht - 6,
                     "left", _wd - 6));
-                // If the mask is still hidden after showing, it is rebuilt and placed again; a hidden
-                // element hides its mask too, so then it is left as it is.
+                // If the mask is still hidden after showing, it is rebuilt and placed again; a
+                // hidden element hides its mask too, so then it is left as it is.
                 if (!_mask1.Is(":visible") && mm.Element.Is(":visible"))
                 {
                     Inform.Error("ReMask not visible id={0}", mm.Data.id);
